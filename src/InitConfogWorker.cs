@@ -1,0 +1,67 @@
+using System;
+using Soneta.Business;
+using Soneta.Types;
+using Soneta.Kalend;
+using Soneta.Tools;
+using Soneta.Config;
+using Soneta.Place;
+
+namespace Tellatro.Place.KosztyProjektow
+{
+    public class InitConfogWorker : ContextBase
+    {
+        static Guid akord_wliczany_guid = new Guid("a9394c72-f060-409b-aede-c2b907635ea6");
+        static Guid akord_niewliczany_guid = new Guid("af253914-f7c2-4c3a-944b-23182ca99db5");
+
+        public InitConfogWorker(Soneta.Business.Context context)
+            : base(context)
+        {
+        }
+
+        /// <summary>
+        /// Creates the module's configuration branch with default attributes. It is visible only
+        /// while the configuration is not enabled.
+        /// </summary>
+        [Action("tellatro Koszty projektów/Inicjacja konfiguracji", Target = ActionTarget.Menu, Mode = ActionMode.SingleSession, Priority = 1000, Icon = ActionIcon.Process)]
+        public void Inicjacja()
+        {
+            // A separate session is used so the configuration is written and saved on its own,
+            // independent of the caller's session.
+            var session = Session.Login.CreateSession(false, true);
+            var kalendModule = KalendModule.GetInstance(session);
+            using (var t = session.Logout(true))
+            {
+                var node = ((CfgNodeProxy)PlaceModule.GetInstance(session).Config).Node.AddNode(Config.KeyName, CfgNodeType.Branch);
+                node.AddAttribute(@"NazwaCechy", AttributeType.String, (object)@"Projekt");
+                node.AddAttribute(@"WymiarWynagrodzenie", AttributeType.String, (object)@"Wynagrodzenie (Brutto)");
+                node.AddAttribute(@"WymiarNarzuty", AttributeType.String, (object)@"Narzuty(ZUS)");
+                node.AddAttribute(@"TypCechy", AttributeType.Int, (object)0);
+                node.AddAttribute(@"ZapisywanieNieopisanych", AttributeType.Int, (object)0);
+                node.AddAttribute(@"DomyślnySymbol", AttributeType.String, (object)@"<brak>");
+                node.AddAttribute(@"WorkerAktywny", AttributeType.Bool, (object)true);
+                node.AddAttribute(@"DomyślnaDefinicja", AttributeType.String, (object)@"");
+
+                // The piecework zone settings are filled only if zone definitions with these fixed
+                // GUIDs exist; otherwise they are left empty.
+                var wliczany = kalendModule.DefinicjeStref.Contains(akord_wliczany_guid);
+                var niewliczany = kalendModule.DefinicjeStref.Contains(akord_niewliczany_guid);
+
+                node.AddAttribute(@"AkordWliczany", AttributeType.String, (object)(wliczany ? akord_wliczany_guid.ToString() : ""));
+                node.AddAttribute(@"AkordNiewliczany", AttributeType.String, (object)(niewliczany ? akord_niewliczany_guid.ToString() : ""));
+
+                // Synchronisation is turned on only when both piecework zones were found.
+                node.AddAttribute(@"SynchronizacjaAktywna", AttributeType.Bool, (object)(wliczany && niewliczany));
+
+                t.Commit();
+            }
+            // Commit only ends the transaction; Save is what writes the configuration to the
+            // database.
+            session.Save();
+        }
+
+        public static bool IsVisibleInicjacja(Session session)
+        {
+            return !Config.Enabled(session);
+        }
+    }
+}
