@@ -70,6 +70,9 @@ namespace Example
         Dodaj(new WypElement { Wyplata = wypłata, Definicja = zasadnicze, Okres = listopad, Data = listopad.To, Wartosc = 5000m }).Podatki.Narzuty = 1000m;
         Dodaj(new WypElement { Wyplata = wypłata, Definicja = premia, Okres = listopad, Data = listopad.To, Wartosc = 800m }).Podatki.Narzuty = 160m;
       }
+      // A definition whose way of splitting nobody set: the split warns about it.
+      var ekwiwalent = Dodaj(new DefinicjaElementu { Nazwa = "Ekwiwalent za urlop", DoWyplaty = true });
+      Dodaj(new WypElement { Wyplata = (Wyplata)lista.Wyplaty[0], Definicja = ekwiwalent, Okres = listopad, Data = listopad.To, Wartosc = 300m });
       session.Save();
 
       // The host registers the add-on's session listener.

@@ -349,7 +349,7 @@ namespace Soneta.Config
 {
   using Soneta.Business;
 
-  public enum CfgNodeType { Branch, Leaf }
+  public enum CfgNodeType { Branch }
   public enum AttributeType { String, Int, Bool }
 
   /// <summary>A settings node of the database, seen from one session.</summary>
