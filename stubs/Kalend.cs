@@ -160,8 +160,7 @@ namespace Soneta.Kalend
     public override Dzien this[Date data] =>
       plan.Pracownik.DniPracy[data] is DzienPracy dzień ? new Dzien(data, dzień.Strefy) : plan[data];
     public IEnumerable<OkresNieobecności> Nieobecnosci(FromTo okres, bool całe) =>
-      plan.Pracownik.Session.Tables[typeof(OkresNieobecności)].Current.Cast<OkresNieobecności>()
-        .Where(n => n.Pracownik == plan.Pracownik && n.Okres.Intersects(okres)).ToList();
+      plan.Pracownik.Session.Rows<OkresNieobecności>().Where(n => n.Pracownik == plan.Pracownik && n.Okres.Intersects(okres)).ToList();
   }
 
   public class AlgorytmAkordu

@@ -24,7 +24,7 @@ namespace KosztyProjektow.Tests
     public OpisAnalitycznyTests()
     {
       foreach (var tabela in new[] { typeof(StrefaPracy), typeof(StrefaKalendarza), typeof(WypElement), typeof(Pracownik), typeof(Akord), typeof(CentrumKosztow) })
-        Soneta.Business.Db.StaticsBusinessModule.GetBusiness(b.Session).FeatureDefs.Add(new FeatureDefinition(tabela.Name, "Projekt", typeof(string)));
+        Soneta.Business.Db.StaticsBusinessModule.GetBusiness(b.Session).FeatureDefs.Add(new FeatureDefinition(b.Session.Tables[tabela].TableName, "Projekt", typeof(string)));
       b.Cecha<DefinicjaElementu>("Projekt", typeof(string), true);
       b.Cecha<DefinicjaElementu>("Podział kosztów", typeof(string));
       b.Cecha<DefinicjaElementu>("Nazwa podzielnika", typeof(string));
