@@ -150,7 +150,6 @@ namespace Soneta.Business
       Session.Login.Rows.Add(row);
     }
     public View CreateView() => new View(this);
-    internal IEnumerable<Row> Current => Rows.Loaded.Where(r => r.State != RowState.Deleted);
 
     public class RowCollection
     {
@@ -164,7 +163,7 @@ namespace Soneta.Business
     readonly Table table;
     internal View(Table table) { this.table = table; }
     public Condition Condition { get; set; }
-    public IEnumerator<Row> GetEnumerator() => table.Current.Where(r => Condition == null || Condition.Matches(r)).GetEnumerator();
+    public IEnumerator<Row> GetEnumerator() => table.Rows.Loaded.Where(r => r.State != RowState.Deleted && (Condition == null || Condition.Matches(r))).GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 

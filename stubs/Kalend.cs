@@ -30,8 +30,8 @@ namespace Soneta.Kalend
     {
       internal DefinicjaStrefyTable(Session session) : base(session, typeof(DefinicjaStrefy)) { }
       public DefinicjaStrefy this[Guid guid] =>
-        Current.OfType<DefinicjaStrefy>().FirstOrDefault(d => d.Guid == guid) ?? throw new RowNotFoundException();
-      public bool Contains(Guid guid) => Current.OfType<DefinicjaStrefy>().Any(d => d.Guid == guid);
+        Session.Rows<DefinicjaStrefy>().FirstOrDefault(d => d.Guid == guid) ?? throw new RowNotFoundException();
+      public bool Contains(Guid guid) => Session.Rows<DefinicjaStrefy>().Any(d => d.Guid == guid);
     }
 
     public abstract class DzienPracyRow : Row
@@ -208,7 +208,7 @@ namespace Soneta.Kadry
       public SubTable<ZestawieniePracy> Zestawienia => new SubTable<ZestawieniePracy>(Rows<ZestawieniePracy>(z => z.Pracownik == this), z => z.Okres);
       public List<Akord> Akordy => Rows<Akord>(a => a.Pracownik == this);
       public CzasyPracownika Czasy => new CzasyPracownika((Pracownik)this);
-      public TabelaKursowa GetTabelaKursowa(Date data) => Rows<TabelaKursowa>(t => true).FirstOrDefault();
+      public TabelaKursowa GetTabelaKursowa(Date data) => Session.Rows<TabelaKursowa>().FirstOrDefault();
       public override string ToString() => Kod;
     }
   }
