@@ -208,7 +208,7 @@ namespace Tellatro.Place.KosztyProjektow
             else if(a is string)
                 return String.Compare((string)a, (string)b, true) == 0;
             else
-                return a == b;
+                return a.Equals(b);
             }
         /// <summary>
         /// Looks up a feature definition by the table name of the row type T and the feature name.

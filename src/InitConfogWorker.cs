@@ -27,7 +27,7 @@ namespace Tellatro.Place.KosztyProjektow
         {
             // A separate session is used so the configuration is written and saved on its own,
             // independent of the caller's session.
-            var session = Session.Login.CreateSession(false, true);
+            using var session = Session.Login.CreateSession(false, true);
             var kalendModule = KalendModule.GetInstance(session);
             using (var t = session.Logout(true))
             {

@@ -32,7 +32,7 @@ namespace Soneta.Business
     public Session CreateSession(bool readOnly, bool config) => new Session(this, readOnly);
   }
 
-  public class Session : ISessionable
+  public class Session : ISessionable, IDisposable
   {
     internal Session(Login login, bool readOnly) { Login = login; ReadOnly = readOnly; }
     public Login Login { get; }
@@ -40,6 +40,7 @@ namespace Soneta.Business
     Session ISessionable.Session => this;
     public TableCollection Tables => new TableCollection(this);
     public ITransaction Logout(bool editMode) => new Transaction();
+    public void Dispose() { }
 
     /// <summary>Calls the listeners, then accepts the changes of every row.</summary>
     public void Save()

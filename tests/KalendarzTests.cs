@@ -149,6 +149,7 @@ namespace KosztyProjektow.Tests
 
       Dodaj("NOWY", true, p1);
       Assert.Equal("NOWY", Projekt(p1, d2, praca));
+      Assert.True(Tools.EqualPrj(new Guid("a9394c72-f060-409b-aede-c2b907635ea6"), new Guid("a9394c72-f060-409b-aede-c2b907635ea6")));
     }
 
     [Fact]
