@@ -79,8 +79,8 @@ namespace Example
       login.Listeners.Add(new SessionService());
 
       Console.WriteLine("== Inicjacja konfiguracji");
-      if (InitConfogWorker.IsVisibleInicjacja(session))
-        new InitConfogWorker(new Context(session)).Inicjacja();
+      if (InitConfigWorker.IsVisibleInicjacja(session))
+        new InitConfigWorker(new Context(session)).Inicjacja();
 
       Console.WriteLine("== Ustawienia");
       var extender = new KosztyProjektowExtender { Session = session };

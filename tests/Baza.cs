@@ -30,7 +30,7 @@ namespace KosztyProjektow.Tests
     public void Cecha<T>(string nazwa, Type typ, bool historia = false) =>
       StaticsBusinessModule.GetBusiness(Session).FeatureDefs.Add(new FeatureDefinition(Session.Tables[typeof(T)].TableName, nazwa, typ, historia));
 
-    public void Inicjacja() => new InitConfogWorker(new Context(Session)).Inicjacja();
+    public void Inicjacja() => new InitConfigWorker(new Context(Session)).Inicjacja();
 
     public Config Config => Config.Create(Session);
 

@@ -12,12 +12,12 @@ namespace KosztyProjektow.Tests
       var b = new Baza();
       var wliczany = b.Strefa("Akord wliczany", TypStrefy.Godzin, Baza.Wliczany);
       var niewliczany = b.Strefa("Akord niewliczany", TypStrefy.Czas, Baza.Niewliczany);
-      Assert.True(InitConfogWorker.IsVisibleInicjacja(b.Session));
+      Assert.True(InitConfigWorker.IsVisibleInicjacja(b.Session));
 
       b.Inicjacja();
 
       Assert.True(Config.Enabled(b.Session));
-      Assert.False(InitConfogWorker.IsVisibleInicjacja(b.Session));
+      Assert.False(InitConfigWorker.IsVisibleInicjacja(b.Session));
       var c = b.Config;
       Assert.Equal("Projekt", c.NazwaCechy);
       Assert.Equal("Wynagrodzenie (Brutto)", c.WymiarWynagrodzenie);

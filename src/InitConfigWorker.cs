@@ -8,12 +8,12 @@ using Soneta.Place;
 
 namespace Tellatro.Place.KosztyProjektow
 {
-    public class InitConfogWorker : ContextBase
+    public class InitConfigWorker : ContextBase
     {
         static Guid akord_wliczany_guid = new Guid("a9394c72-f060-409b-aede-c2b907635ea6");
         static Guid akord_niewliczany_guid = new Guid("af253914-f7c2-4c3a-944b-23182ca99db5");
 
-        public InitConfogWorker(Soneta.Business.Context context)
+        public InitConfigWorker(Soneta.Business.Context context)
             : base(context)
         {
         }
