@@ -5,7 +5,6 @@ using Soneta.Tools;
 using Soneta.Kadry;
 using Soneta.Place;
 using Soneta.Kalend;
-using Legacy = Soneta.Types;
 
 namespace Tellatro.Place.KosztyProjektow
     {
@@ -167,12 +166,8 @@ namespace Tellatro.Place.KosztyProjektow
                 string s = (string)GetAttribute(attributeName, typeof(string), "");
                 if(s != "")
                     {
-                    // savedGuid
                     Guid g = new Guid(s);
-                    // defsTable
-                    KalendModule.DefinicjaStrefyTable defsTable = KalendModule.GetInstance(Node).DefinicjeStref;
-                    // szukaj
-                    return defsTable[g];
+                    return KalendModule.GetInstance(Node).DefinicjeStref[g];
                     }
                 }
             catch
@@ -218,8 +213,7 @@ namespace Tellatro.Place.KosztyProjektow
             Soneta.Business.Db.FeatureDefs defs = Soneta.Business.Db.StaticsBusinessModule.GetBusiness(session).FeatureDefs;
             Table table = session.Tables[typeof(T)];
 
-            Soneta.Business.Db.BusinessModule.FeatureDefinitionTable featureDefs = defs;
-            return featureDefs.ByName[table.TableName, featureName];
+            return defs.ByName[table.TableName, featureName];
             }
         }
     /// <summary>

@@ -278,7 +278,7 @@ namespace Tellatro.Place.KosztyProjektow
                 // Days and summaries covered by worked time are removed from okres. Calendar days
                 // still left with nonzero time are reported as missing from the worked time.
                 Periods okres = Periods.New(element.Okres);
-                foreach (DzienPracy d in (element.Pracownik as Pracownik).DniPracy[element.Okres])
+                foreach (DzienPracy d in element.Pracownik.DniPracy[element.Okres])
                 {
                     okres -= d.Data;
                     foreach (IStrefa strefa in d.Strefy)
@@ -286,7 +286,7 @@ namespace Tellatro.Place.KosztyProjektow
                             log.WriteLine(CoreTools.TranslateFormat(@"OSTRZEŻENIE: {0}, w kalendarzu czasu pracy dnia {1} w strefie {2} nie wprowadzono wartości cechy '{3}'.", element.Pracownik, d.Data, strefa.Definicja.Nazwa, nazwaCechy));
                 }
 
-                foreach (ZestawieniePracy z in (element.Pracownik as Pracownik).Zestawienia[element.Okres])
+                foreach (ZestawieniePracy z in element.Pracownik.Zestawienia[element.Okres])
                 {
                     okres -= z.Okres;
                     foreach (IStrefa strefa in z.Strefy)
@@ -349,7 +349,7 @@ namespace Tellatro.Place.KosztyProjektow
         /// </summary>
         bool DodajStrefę(Dictionary<T, decimal> podzielnik, IStrefa strefa)
         {
-            if (@strefa.Definicja.Features.GetBool(PodziałKosztów))
+            if (strefa.Definicja.Features.GetBool(PodziałKosztów))
             {
                 T proj = GetProject(GetBazowa(strefa));
                 if (IsEmptyProject(proj)) return false;

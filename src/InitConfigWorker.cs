@@ -31,26 +31,26 @@ namespace Tellatro.Place.KosztyProjektow
             var kalendModule = KalendModule.GetInstance(session);
             using (var t = session.Logout(true))
             {
-                var node = ((CfgNodeProxy)PlaceModule.GetInstance(session).Config).Node.AddNode(Config.KeyName, CfgNodeType.Branch);
-                node.AddAttribute(@"NazwaCechy", AttributeType.String, (object)@"Projekt");
-                node.AddAttribute(@"WymiarWynagrodzenie", AttributeType.String, (object)@"Wynagrodzenie (Brutto)");
-                node.AddAttribute(@"WymiarNarzuty", AttributeType.String, (object)@"Narzuty(ZUS)");
-                node.AddAttribute(@"TypCechy", AttributeType.Int, (object)0);
-                node.AddAttribute(@"ZapisywanieNieopisanych", AttributeType.Int, (object)0);
-                node.AddAttribute(@"DomyślnySymbol", AttributeType.String, (object)@"<brak>");
-                node.AddAttribute(@"WorkerAktywny", AttributeType.Bool, (object)true);
-                node.AddAttribute(@"DomyślnaDefinicja", AttributeType.String, (object)@"");
+                var node = PlaceModule.GetInstance(session).Config.Node.AddNode(Config.KeyName, CfgNodeType.Branch);
+                node.AddAttribute(@"NazwaCechy", AttributeType.String, @"Projekt");
+                node.AddAttribute(@"WymiarWynagrodzenie", AttributeType.String, @"Wynagrodzenie (Brutto)");
+                node.AddAttribute(@"WymiarNarzuty", AttributeType.String, @"Narzuty(ZUS)");
+                node.AddAttribute(@"TypCechy", AttributeType.Int, 0);
+                node.AddAttribute(@"ZapisywanieNieopisanych", AttributeType.Int, 0);
+                node.AddAttribute(@"DomyślnySymbol", AttributeType.String, @"<brak>");
+                node.AddAttribute(@"WorkerAktywny", AttributeType.Bool, true);
+                node.AddAttribute(@"DomyślnaDefinicja", AttributeType.String, @"");
 
                 // The piecework zone settings are filled only if zone definitions with these fixed
                 // GUIDs exist; otherwise they are left empty.
                 var wliczany = kalendModule.DefinicjeStref.Contains(akord_wliczany_guid);
                 var niewliczany = kalendModule.DefinicjeStref.Contains(akord_niewliczany_guid);
 
-                node.AddAttribute(@"AkordWliczany", AttributeType.String, (object)(wliczany ? akord_wliczany_guid.ToString() : ""));
-                node.AddAttribute(@"AkordNiewliczany", AttributeType.String, (object)(niewliczany ? akord_niewliczany_guid.ToString() : ""));
+                node.AddAttribute(@"AkordWliczany", AttributeType.String, wliczany ? akord_wliczany_guid.ToString() : "");
+                node.AddAttribute(@"AkordNiewliczany", AttributeType.String, niewliczany ? akord_niewliczany_guid.ToString() : "");
 
                 // Synchronisation is turned on only when both piecework zones were found.
-                node.AddAttribute(@"SynchronizacjaAktywna", AttributeType.Bool, (object)(wliczany && niewliczany));
+                node.AddAttribute(@"SynchronizacjaAktywna", AttributeType.Bool, wliczany && niewliczany);
 
                 t.Commit();
             }

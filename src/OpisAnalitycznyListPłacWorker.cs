@@ -43,7 +43,6 @@ namespace Tellatro.Place.KosztyProjektow
             if (listaPłac == null) throw new BusException(CoreTools.Translate("Czynność może być wykonywana wyłącznie dla ewidencji list płac."));
 
             Log log = new Log(CoreTools.Translate("Opis analityczny"), true);
-            CoreModule cm = CoreModule.GetInstance(this);
 
             using (var t = Session.Logout(true))
             {

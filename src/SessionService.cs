@@ -159,7 +159,7 @@ namespace Tellatro.Place.KosztyProjektow
 
       foreach (Akord akord in pracownik.Akordy)
       {
-        DzienAkordu dzieńAkordu = (DzienAkordu)akord.Dni[data];
+        DzienAkordu dzieńAkordu = akord.Dni[data];
 
         if (dzieńAkordu != null && dzieńAkordu.Czas != Time.Zero && dzieńAkordu.Czas != Time.Empty)
         {

@@ -105,7 +105,7 @@ namespace Tellatro.Place.KosztyProjektow
                     logger.WriteLine(prac);
                     // Progress counts employees, not days.
                     logger.WriteLine(new Percent(pos++, cnt));
-                    foreach(DzienPracy dzień in ((Soneta.Kadry.KadryModule.PracownikRow)prac).DniPracy[pars.Okres])
+                    foreach(DzienPracy dzień in prac.DniPracy[pars.Okres])
                         UsuńDzień(dzień, nazwaCechy);
                     }
                 trans.Commit();
@@ -118,7 +118,7 @@ namespace Tellatro.Place.KosztyProjektow
             }
         private void UsuńDzień(DzienPracy dzień, string nazwaCechy)
             {
-            foreach(StrefaPracy strefa in ((Soneta.Kalend.KalendModule.DzienPracyRow)dzień).Strefy)
+            foreach(StrefaPracy strefa in dzień.Strefy)
                 {
                 // Only zones of the chosen definition are touched; the comparison is by reference.
                 if(strefa.Definicja != pars.DefinicjaStrefy)

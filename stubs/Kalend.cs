@@ -33,13 +33,6 @@ namespace Soneta.Kalend
         Session.Rows<DefinicjaStrefy>().FirstOrDefault(d => d.Guid == guid) ?? throw new RowNotFoundException();
       public bool Contains(Guid guid) => Session.Rows<DefinicjaStrefy>().Any(d => d.Guid == guid);
     }
-
-    public abstract class DzienPracyRow : Row
-    {
-      public Pracownik Pracownik { get => Get<Pracownik>(); set => Set(value); }
-      public Date Data { get => Get<Date>(); set => Set(value); }
-      public List<StrefaPracy> Strefy => Rows<StrefaPracy>(s => s.Dzien == this);
-    }
   }
 
   public class DefinicjaStrefy : Row
@@ -52,9 +45,12 @@ namespace Soneta.Kalend
     public override string ToString() => Nazwa;
   }
 
-  public class DzienPracy : KalendModule.DzienPracyRow
+  public class DzienPracy : Row
   {
     public DzienPracy(Pracownik pracownik, Date data) { Pracownik = pracownik; Data = data; }
+    public Pracownik Pracownik { get => Get<Pracownik>(); set => Set(value); }
+    public Date Data { get => Get<Date>(); set => Set(value); }
+    public List<StrefaPracy> Strefy => Rows<StrefaPracy>(s => s.Dzien == this);
 
     /// <summary>Adds to this day one zone for each zone of the day given.</summary>
     public void Copy(Dzien dzień)
@@ -198,23 +194,16 @@ namespace Soneta.Kalend
 
 namespace Soneta.Kadry
 {
-  public class KadryModule
+  public class Pracownik : Row
   {
-    public abstract class PracownikRow : Row
-    {
-      public string Kod { get => Get<string>(); set => Set(value); }
-      public SubTable<DzienPracy> DniPracy => new SubTable<DzienPracy>(Rows<DzienPracy>(d => d.Pracownik == this), d => new FromTo(d.Data, d.Data));
-      public SubTable<DzienPlanu> DniPlanu => new SubTable<DzienPlanu>(Rows<DzienPlanu>(d => d.Pracownik == this), d => new FromTo(d.Data, d.Data));
-      public SubTable<ZestawieniePracy> Zestawienia => new SubTable<ZestawieniePracy>(Rows<ZestawieniePracy>(z => z.Pracownik == this), z => z.Okres);
-      public List<Akord> Akordy => Rows<Akord>(a => a.Pracownik == this);
-      public CzasyPracownika Czasy => new CzasyPracownika((Pracownik)this);
-      public TabelaKursowa GetTabelaKursowa(Date data) => Session.Rows<TabelaKursowa>().FirstOrDefault();
-      public override string ToString() => Kod;
-    }
-  }
-
-  public class Pracownik : KadryModule.PracownikRow
-  {
+    public string Kod { get => Get<string>(); set => Set(value); }
+    public SubTable<DzienPracy> DniPracy => new SubTable<DzienPracy>(Rows<DzienPracy>(d => d.Pracownik == this), d => new FromTo(d.Data, d.Data));
+    public SubTable<DzienPlanu> DniPlanu => new SubTable<DzienPlanu>(Rows<DzienPlanu>(d => d.Pracownik == this), d => new FromTo(d.Data, d.Data));
+    public SubTable<ZestawieniePracy> Zestawienia => new SubTable<ZestawieniePracy>(Rows<ZestawieniePracy>(z => z.Pracownik == this), z => z.Okres);
+    public List<Akord> Akordy => Rows<Akord>(a => a.Pracownik == this);
+    public CzasyPracownika Czasy => new CzasyPracownika(this);
+    public TabelaKursowa GetTabelaKursowa(Date data) => Session.Rows<TabelaKursowa>().FirstOrDefault();
+    public override string ToString() => Kod;
   }
 
   /// <summary>An employee's history record; its features are those of the employee.</summary>

@@ -97,11 +97,6 @@ namespace Soneta.Core
     }
   }
 
-  public class CoreModule
-  {
-    public static CoreModule GetInstance(ISessionable sessionable) => new CoreModule();
-  }
-
   public class DokEwidencji : Row
   {
     public Row Dokument { get => Get<Row>(); set => Set(value); }
