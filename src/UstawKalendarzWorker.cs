@@ -33,7 +33,7 @@ namespace Tellatro.Place.KosztyProjektow
     {
       string nazwaCechy = Config.Create(pars).NazwaCechy;
       Log log = new Log();
-      int celownik = 0;
+      int licznik = 0;
       // Used as the denominator for progress; the percentage counter goes up once per employee.
       int mianownik = pracownicy.Length;
       
@@ -45,7 +45,7 @@ namespace Tellatro.Place.KosztyProjektow
         {
           Pracownik pracownik = idx.Pracownik;
           log.WriteLine(pracownik);
-          log.WriteLine(new Percent(celownik++, mianownik));
+          log.WriteLine(new Percent(licznik++, mianownik));
           KalkulatorPlanu kalkulatorPlanu = new KalkulatorPlanu(pracownik);
           KalkulatorPracy kalkulatorPracy = new KalkulatorPracy(kalkulatorPlanu);
           Periods periods = Periods.New(pars.Okres);
