@@ -53,14 +53,13 @@ namespace Tellatro.Place.KosztyProjektow
             }
         public TypCechy TypCechy
             {
-            // Stored as an int; an absent attribute yields 0, which is cast to whatever enum
-            // member has that value.
-            get { return (TypCechy)(int)GetAttribute("TypCechy", typeof(int), 0); }
+            // Stored as an int; an absent attribute yields Tekst.
+            get { return (TypCechy)(int)GetAttribute("TypCechy", typeof(int), (int)TypCechy.Tekst); }
             set { SetAttribute("TypCechy", (int)value); }
             }
         public ZapisywanieNieopisanych ZapisywanieNieopisanych
             {
-            get { return (ZapisywanieNieopisanych)(int)GetAttribute("ZapisywanieNieopisanych", typeof(int), 0); }
+            get { return (ZapisywanieNieopisanych)(int)GetAttribute("ZapisywanieNieopisanych", typeof(int), (int)ZapisywanieNieopisanych.NieUwzględniaj); }
             set { SetAttribute("ZapisywanieNieopisanych", (int)value); }
             }
         public string DomyślnySymbol

@@ -35,8 +35,8 @@ namespace Tellatro.Place.KosztyProjektow
                 node.AddAttribute(@"NazwaCechy", AttributeType.String, @"Projekt");
                 node.AddAttribute(@"WymiarWynagrodzenie", AttributeType.String, @"Wynagrodzenie (Brutto)");
                 node.AddAttribute(@"WymiarNarzuty", AttributeType.String, @"Narzuty(ZUS)");
-                node.AddAttribute(@"TypCechy", AttributeType.Int, 0);
-                node.AddAttribute(@"ZapisywanieNieopisanych", AttributeType.Int, 0);
+                node.AddAttribute(@"TypCechy", AttributeType.Int, (int)TypCechy.Tekst);
+                node.AddAttribute(@"ZapisywanieNieopisanych", AttributeType.Int, (int)ZapisywanieNieopisanych.NieUwzględniaj);
                 node.AddAttribute(@"DomyślnySymbol", AttributeType.String, @"<brak>");
                 node.AddAttribute(@"WorkerAktywny", AttributeType.Bool, true);
                 node.AddAttribute(@"DomyślnaDefinicja", AttributeType.String, @"");
